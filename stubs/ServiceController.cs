@@ -55,8 +55,7 @@ namespace System.ServiceProcess
         {
             lock (processes)
             {
-                Process process;
-                if (!processes.TryGetValue(ServiceName, out process) || process.HasExited)
+                if (RunningProcess(ServiceName) == null)
                     Status = ServiceControllerStatus.Stopped;
                 else if (stopsSent.Contains(ServiceName))
                     Status = ServiceControllerStatus.StopPending;
@@ -96,8 +95,8 @@ namespace System.ServiceProcess
         {
             lock (processes)
             {
-                Process process;
-                if (!processes.TryGetValue(ServiceName, out process) || process.HasExited)
+                Process process = RunningProcess(ServiceName);
+                if (process == null)
                     throw new InvalidOperationException(string.Format("Service {0} is not running.", ServiceName));
 
                 kill(process.Id, SIGTERM);
@@ -112,11 +111,20 @@ namespace System.ServiceProcess
         {
             lock (processes)
             {
-                Process process;
-                if (!processes.TryGetValue(serviceName, out process) || process.HasExited)
-                    return 0;
-                return (uint)process.Id;
+                Process process = RunningProcess(serviceName);
+                return process == null ? 0 : (uint)process.Id;
             }
+        }
+
+        /// <summary>
+        /// The service's process while it runs, else null. Callers hold the lock on processes.
+        /// </summary>
+        static Process RunningProcess(string serviceName)
+        {
+            Process process;
+            if (!processes.TryGetValue(serviceName, out process) || process.HasExited)
+                return null;
+            return process;
         }
 
         [DllImport("libc", SetLastError = true)]
