@@ -9,7 +9,7 @@ namespace System.Management
     /// <summary>
     /// Runs a WQL query for the process id of a service.
     /// </summary>
-    public class ManagementObjectSearcher
+    public class ManagementObjectSearcher : IDisposable
     {
         static readonly Regex ProcessIdQuery = new Regex(@"^SELECT ProcessId FROM Win32_Service WHERE Name='((?:[^'\\]|\\.)*)'$");
 
@@ -23,7 +23,7 @@ namespace System.Management
         /// <summary>
         /// One object whose ProcessId is the service's process id, 0 when it has none.
         /// </summary>
-        public ManagementObject[] Get()
+        public ManagementObjectCollection Get()
         {
             Match match = ProcessIdQuery.Match(queryString);
             if (!match.Success)
@@ -31,7 +31,14 @@ namespace System.Management
 
             // The query escapes backslashes and single quotes with a backslash.
             string serviceName = Regex.Replace(match.Groups[1].Value, @"\\(.)", "$1");
-            return new[] { new ManagementObject(ServiceController.ProcessIdOf(serviceName)) };
+            return new ManagementObjectCollection { new ManagementObject(ServiceController.ProcessIdOf(serviceName)) };
+        }
+
+        /// <summary>
+        /// Releases nothing: the stand-in holds no handles.
+        /// </summary>
+        public void Dispose()
+        {
         }
     }
 }

@@ -72,9 +72,7 @@ namespace System.ServiceProcess
         {
             lock (processes)
             {
-                Process process;
-                // A process that was just killed is stopped once it has exited.
-                if (processes.TryGetValue(ServiceName, out process) && !process.WaitForExit(1000))
+                if (RunningProcess(ServiceName) != null)
                     throw new InvalidOperationException(string.Format("Service {0} is not stopped.", ServiceName));
 
                 string imagePath;

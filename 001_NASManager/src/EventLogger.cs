@@ -10,6 +10,7 @@ namespace NASManager
     internal class EventLogger
     {
         static EventLog Log;
+        static readonly object LogLock = new object();
 
         static void CreateEventLog()
         {
@@ -25,10 +26,13 @@ namespace NASManager
         {
             get
             {
-                // This check is not locked, so two threads that log for the first time together
-                // may each create an EventLog instance.
-                if (Log == null)
-                    CreateEventLog();
+                // The check is locked, so two threads that log for the first time together do not
+                // both create the event source.
+                lock (LogLock)
+                {
+                    if (Log == null)
+                        CreateEventLog();
+                }
 
                 return Log;
             }

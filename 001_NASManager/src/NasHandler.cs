@@ -191,9 +191,9 @@ namespace NASManager
             // string literal.
             string escapedName = nasServiceController.ServiceName.Replace("\\", "\\\\").Replace("'", "\\'");
             string queryString = string.Format("SELECT ProcessId FROM Win32_Service WHERE Name='{0}'", escapedName);
-            var searcher = new ManagementObjectSearcher(queryString);
-
-            foreach (ManagementObject managementObject in searcher.Get())
+            using (var searcher = new ManagementObjectSearcher(queryString))
+            using (ManagementObjectCollection results = searcher.Get())
+            foreach (ManagementObject managementObject in results)
             {
                 // ProcessId is 0 when the service has no process, and the process lookup then
                 // either fails or finds a process that is not this service.
@@ -213,8 +213,13 @@ namespace NASManager
 
                 try
                 {
+                    // The kill is awaited, because Start throws while the service is still
+                    // stop-pending.
                     if (process != null)
+                    {
                         process.Kill();
+                        process.WaitForExit();
+                    }
                 }
                 catch (Win32Exception ex)
                 {
@@ -223,6 +228,11 @@ namespace NASManager
                 catch (InvalidOperationException)
                 {
                     EventLogger.Warning(Resources.KillFailed3, nasServiceController.ServiceName);
+                }
+                finally
+                {
+                    if (process != null)
+                        process.Dispose();
                 }
             }
         }

@@ -124,29 +124,36 @@ namespace NASManager
                 threadList = new List<Thread>();
 
                 // Each row in Nas gets its own handler and thread. If a service name is not
-                // installed, the NasHandler constructor throws, the outer catch logs it, and no
-                // later rows get a handler.
+                // installed or a task row is malformed, the error is logged and the next row is
+                // set up.
                 foreach (DataRow nasRow in DataManager.Instance.Nas.Rows)
                 {
-                    string nasName = nasRow["ServiceName"].ToString();
+                    try
+                    {
+                        string nasName = nasRow["ServiceName"].ToString();
 
-                    var nasHandler = new NasHandler(nasName);
+                        var nasHandler = new NasHandler(nasName);
                     
-                    EventLogger.Info(Resources.SetupNAS, nasName);
+                        EventLogger.Info(Resources.SetupNAS, nasName);
 
-                    nasHandlers.Add(nasHandler);
+                        nasHandlers.Add(nasHandler);
 
-                    // Add all tasks linked to this nas
-                    foreach (DataRow taskRow in DataManager.Instance.Task.Rows)
-                        if (taskRow["NAS_Id"].ToString().Equals(nasRow["NAS_Id"].ToString()))
-                            nasHandler.AddTask(taskRow);
+                        // Add all tasks linked to this nas
+                        foreach (DataRow taskRow in DataManager.Instance.Task.Rows)
+                            if (taskRow["NAS_Id"].ToString().Equals(nasRow["NAS_Id"].ToString()))
+                                nasHandler.AddTask(taskRow);
 
-                    // Start new thread
-                    var thread = new Thread(nasHandler.Start);
-                    threadList.Add(thread);
+                        // Start new thread
+                        var thread = new Thread(nasHandler.Start);
+                        threadList.Add(thread);
 
-                    // Start Nas
-                    thread.Start();
+                        // Start Nas
+                        thread.Start();
+                    }
+                    catch (Exception ex)
+                    {
+                        EventLogger.Error(ExceptionHandler.ExtractExceptionMessage(ex));
+                    }
                 }
             }
             catch (Exception ex)

@@ -26,7 +26,7 @@ namespace NASManager
             CompanyName = row["CompanyName"].ToString();
             Parameters = row["Parameters"].ToString();
             // RunTime is in seconds. The value must parse as an integer, so an empty or DBNull
-            // RunTime throws FormatException, and the handler then skips that task row.
+            // RunTime throws FormatException, and that NAS then gets no handler thread.
             RunTime = int.Parse(row["RunTime"].ToString());
         }
 
