@@ -197,14 +197,14 @@ namespace NASManager
             {
                 // ProcessId is 0 when the service has no process, and the process lookup then
                 // either fails or finds a process that is not this service.
-                uint uint32 = (uint)managementObject["ProcessId"];
+                uint processId = (uint)managementObject["ProcessId"];
                 Process process = null;
 
                 try
                 {
                     // An ArgumentException here means no process has that id. The warning is
                     // logged and process stays null, so Kill is skipped.
-                    process = Process.GetProcessById((int)uint32);
+                    process = Process.GetProcessById((int)processId);
                 }
                 catch (ArgumentException)
                 {
